@@ -104,6 +104,9 @@ public class GameTests
         float height = speaker.localPosition.z;
         Engine.RunFrame(Scenes.FrameTime);
         Assert.NotEqual(height, speaker.localPosition.z);
+
+        UI.SetDialogueText("**");
+        Assert.False(UI.typing);
     }
 
     [Fact]

@@ -75,8 +75,8 @@ public class UIController : MonoBehaviour
             typingCoroutine = null;
             typing = false;
         }
-        typingCoroutine = StartCoroutine(TypeTextCoroutine(text ?? "", dialogueText));
         typing = true;
+        typingCoroutine = StartCoroutine(TypeTextCoroutine(text ?? "", dialogueText));
     }
 
     private IEnumerator TypeTextCoroutine(string text, TextMeshProUGUI targetTextObject)
@@ -93,6 +93,7 @@ public class UIController : MonoBehaviour
         }
         if (string.IsNullOrEmpty(text))
         {
+            typing = false;
             typingCoroutine = null;
             yield break;
         }
