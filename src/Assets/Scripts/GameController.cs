@@ -40,7 +40,7 @@ public class GameController : MonoBehaviour
             {
                 currentDay++;
                 uiController.SetDayText(currentDay);
-                // stats check✅
+                // stats check
                 if (playerStats.StatOverflows() == 0)
                 {
                     endByStatCurrent = 0;
@@ -56,7 +56,7 @@ public class GameController : MonoBehaviour
                 }
                 else
                 {
-                    // day check✅
+                    // day check
                     int job = dialogueController.GetRandomDialogue();
                     if (job == 0)
                     {
