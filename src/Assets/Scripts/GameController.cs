@@ -57,8 +57,8 @@ public class GameController : MonoBehaviour
                 else
                 {
                     // day check
-                    int job = dialogueController.GetRandomDialogue();
-                    if (job == 0)
+                    int found = dialogueController.GetRandomDialogue();
+                    if (found == 0)
                     {
                         ended = true;
                         TriggerEnding("moyenne");
